@@ -12,7 +12,8 @@ namespace LanbeLio.Example
 	[WebServiceBinding(Namespace = SoapService.Namespace)]
 	public class ServiceClient : SoapHttpClientProtocol
 	{
-		private static readonly string ServiceUrl;
+		/// <summary>The service's address, from the ServiceUrl setting.</summary>
+		public static readonly string ServiceUrl;
 
 		static ServiceClient()
 		{
@@ -62,7 +63,7 @@ namespace LanbeLio.Example
 	{
 		public static void Main(string[] args)
 		{
-			using (new SoapService(ConfigurationManager.AppSettings["ServiceUrl"]))
+			using (new SoapService(ServiceClient.ServiceUrl))
 			{
 				var client = (ServiceClient)new LoginProxy(typeof(ServiceClient)).GetTransparentProxy();
 				foreach (var text in args)

@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Web.Services.Protocols;
@@ -12,7 +11,7 @@ namespace LanbeLio.Tests
 	/// <summary>The example's client, through its login proxy, against a new stand-in service for each test.</summary>
 	public class SoapClientTests : IDisposable
 	{
-		private static readonly string Url = ConfigurationManager.AppSettings["ServiceUrl"];
+		private static readonly string Url = ServiceClient.ServiceUrl;
 		private SoapService _service = new SoapService(Url);
 		private ServiceClient _client = (ServiceClient)new LoginProxy(typeof(ServiceClient)).GetTransparentProxy();
 
