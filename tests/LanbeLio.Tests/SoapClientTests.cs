@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Web.Services.Protocols;
 using LanbeLio.Example;
 using LanbeLio.Stubs;
@@ -66,6 +68,10 @@ namespace LanbeLio.Tests
 				"^-----SoapRequest " + header + ".*<userName>tracer</userName>.*"
 				+ "-----SoapResponse " + header + @"Content-encoding: \r?\nContent-type: text/xml[^\n]*\nException: \(none\)\r?\n.*<LoginResponse [^-]*$",
 				RegexOptions.Singleline), added);
+
+			// Calls traced at the same time on different threads, each with its own extension, all go through.
+			ServicePointManager.FindServicePoint(new Uri(Url)).ConnectionLimit = 8;
+			Parallel.For(0, 16, i => new ServiceClient().Login("tracer"));
 		}
 	}
 }

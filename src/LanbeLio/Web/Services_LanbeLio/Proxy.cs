@@ -158,7 +158,7 @@ namespace LanbeLio.Web.Services
 		private Stream _newStream;
 		private string _filename;
 		private bool _enabled;
-		private object _lock = new object();
+		private static object _lock = new object();
 
 		protected string FileName
 		{
@@ -214,7 +214,7 @@ namespace LanbeLio.Web.Services
 			if(!this._enabled)
 				return;
 
-			lock(this._lock)
+			lock(_lock)
 			{
 				switch (message.Stage) 
 				{
