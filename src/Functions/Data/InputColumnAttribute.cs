@@ -19,7 +19,7 @@ namespace LanbeLio.Data
 			this.Precision = precision;
 		}
 
-		public InputColumnAttribute(string columnName, SqlDbType dataType, int colIndex, byte precision, byte scale): this(columnName, dataType, colIndex, (long)precision)
+		public InputColumnAttribute(string columnName, SqlDbType dataType, int colIndex, byte precision, byte scale): this(columnName, dataType, colIndex, precision)
 		{
 			this.Scale = scale;
 		}
